@@ -1,0 +1,78 @@
+using System;
+using Android.Content;
+using Android.Runtime;
+using Android.Support.V7.Widget;
+using Android.Util;
+using Android.Views;
+using Java.Lang;
+
+namespace EvveRex.Droid.CustomControls
+{
+    /// <summary>
+    /// Button that clicks once on press, then repeats while held: first repeat after 500 ms, then
+    /// every 100 ms.
+    /// </summary>
+    [Register("com.evverex.droid.customcontrols.AutoRepeatButton")]
+    public class AutoRepeatButton : AppCompatButton
+    {
+        private const long InitialRepeatDelay = 500;
+        private const long RepeatIntervalInMilliseconds = 100;
+        private IRunnable _repeatClickWhileButtonHeldRunnable;
+
+        protected AutoRepeatButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+            Initialize();
+        }
+
+        public AutoRepeatButton(Context context)
+            : base(context)
+        {
+            Initialize();
+        }
+
+        public AutoRepeatButton(Context context, IAttributeSet attrs)
+            : base(context, attrs)
+        {
+            Initialize();
+        }
+
+        public AutoRepeatButton(Context context, IAttributeSet attrs, int defStyle)
+            : base(context, attrs, defStyle)
+        {
+            Initialize();
+        }
+
+        void Initialize()
+        {
+            // The runnable posts itself again after each click, so repeating only stops when it is
+            // removed from the queue.
+            _repeatClickWhileButtonHeldRunnable = new Runnable(() =>
+                {
+                    PerformClick();
+                    PostDelayed(_repeatClickWhileButtonHeldRunnable, RepeatIntervalInMilliseconds);
+                });
+        }
+
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            var action = e.Action;
+            switch (action)
+            {
+                case MotionEventActions.Down:
+                    // Removing pending callbacks first keeps a second press from starting another
+                    // repeat chain.
+                    RemoveCallbacks(_repeatClickWhileButtonHeldRunnable);
+                    PerformClick();
+                    PostDelayed(_repeatClickWhileButtonHeldRunnable, InitialRepeatDelay);
+                    break;
+                // Only Up stops the repeat; a Cancel event leaves the chain running.
+                case MotionEventActions.Up:
+                    RemoveCallbacks(_repeatClickWhileButtonHeldRunnable);
+                    break;
+            }
+            // The base handler still runs, so the normal click on release fires on top of the
+            // clicks done here.
+            return base.OnTouchEvent(e);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EvveRex.Droid.Helpers
+{
+    public interface IOnPermissionDeniedCallback
+    {
+        void OnPermissionDenied();
+    }
+}

@@ -1,0 +1,7 @@
+namespace EvveRex.Droid.Helpers
+{
+    public interface IOnPermissionGrantedCallback
+    {
+        void OnPermissionGranted();
+    }
+}
