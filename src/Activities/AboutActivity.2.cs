@@ -18,7 +18,7 @@ namespace EvveRex.Droid.Activities
     /// so rotation or keyboard changes do not recreate it and rerun the control set-up.
     /// </summary>
     [Activity(Name = "com.evverex.droid.AboutActivity", Label = "EvveRex", Icon = "@drawable/ic_icon", Theme = "@style/Theme.AppCompat.Light.DarkActionBar", ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.KeyboardHidden | ConfigChanges.Orientation | ConfigChanges.ScreenLayout | ConfigChanges.ScreenSize | ConfigChanges.SmallestScreenSize)]
-    public class AboutActivity : AppCompatActivity
+    public partial class AboutActivity : AppCompatActivity
     {
         private AppCompatTextView _textViewPostalAddress;
         private AppCompatTextView _textViewTelephone;
@@ -125,6 +125,7 @@ namespace EvveRex.Droid.Activities
             SupportActionBar.SetHomeButtonEnabled(true);
             SupportActionBar.SetDisplayShowHomeEnabled(true);
             SupportActionBar.SetDisplayShowTitleEnabled(true);
+            SupportActionBar.Title = GetString(Resource.String.about_title);
             SupportActionBar.Subtitle = $"ABOUT ({info.VersionName})";
         }
     }

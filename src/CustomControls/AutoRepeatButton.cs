@@ -65,14 +65,14 @@ namespace EvveRex.Droid.CustomControls
                     PerformClick();
                     PostDelayed(_repeatClickWhileButtonHeldRunnable, InitialRepeatDelay);
                     break;
-                // Only Up stops the repeat; a Cancel event leaves the chain running.
+                // Up and Cancel both stop the repeat.
                 case MotionEventActions.Up:
+                case MotionEventActions.Cancel:
                     RemoveCallbacks(_repeatClickWhileButtonHeldRunnable);
                     break;
             }
-            // The base handler still runs, so the normal click on release fires on top of the
-            // clicks done here.
-            return base.OnTouchEvent(e);
+            // The touch is consumed here, so the base handler does not click again on release.
+            return true;
         }
     }
 }

@@ -24,8 +24,10 @@ namespace EvveRex.Droid.Database
         }
         private static SQLiteConnection GetConnection()
         {
-            var documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            var path = System.IO.Path.Combine(documentsPath, FileName); // Documents folder
+            // UserProfile is the app's home folder ($HOME), as Personal is under Xamarin.Android;
+            // .NET on Linux gives Personal as ~/Documents, or nothing when that folder is missing.
+            var documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            var path = System.IO.Path.Combine(documentsPath, FileName); // home folder
 
             // The second argument asks SQLite-net to store DateTime values as ticks instead of
             // text.

@@ -3,6 +3,7 @@ using Android.Bluetooth;
 using Android.OS;
 using Android.Runtime;
 using Android.Support.V7.App;
+using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using EvveRex.Droid.CustomControls;

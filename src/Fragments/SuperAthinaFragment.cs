@@ -294,11 +294,11 @@ namespace EvveRex.Droid.Fragments
             {
                 _permissionManager
                     .With(Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage)
-                    .OnPermissionGranted(() =>
+                    .OnPermissionGranted(new OnGrantedAction(() =>
                     {
                         ExportMeasurementsImpl();
-                    })
-                    .OnPermissionDenied(() =>
+                    }))
+                    .OnPermissionDenied(new OnDeniedAction(() =>
                     {
                         View rootView = Activity.Window.DecorView.RootView.FindViewById(Android.Resource.Id.Content);
                         if (rootView != null)
@@ -313,8 +313,8 @@ namespace EvveRex.Droid.Fragments
                                 })
                                 .Show();
                         }
-                    })
-                    .OnPermissionShowRationale((PermissionRequest r) =>
+                    }))
+                    .OnPermissionShowRationale(new OnShowRationaleAction((PermissionRequest r) =>
                     {
                         View rootView = Activity.Window.DecorView.RootView.FindViewById(Android.Resource.Id.Content);
                         if (rootView != null)
@@ -327,7 +327,7 @@ namespace EvveRex.Droid.Fragments
                                 })
                                 .Show();
                         }
-                    })
+                    }))
                     .Request();
             }
             else
@@ -442,9 +442,9 @@ namespace EvveRex.Droid.Fragments
                 Directory.CreateDirectory(shareFolder);
             }
 
-            // Date parts are not zero-padded, so 2 Mar 10:05:07 gives "...32 1057"-style runs of
-            // digits without separators; names from different times can collide.
-            string filename = string.Format("Athina{0}{1}{2}{3}{4}{5}.csv", time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second);
+            // Each date part after the year is padded to two digits, so 2 Mar 10:05:07 gives
+            // "Athina20190302100507.csv" and names from different times do not collide.
+            string filename = string.Format("Athina{0}{1:00}{2:00}{3:00}{4:00}{5:00}.csv", time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second);
             filePath = System.IO.Path.Combine(shareFolder, filename);
 
             // Invariant '.' decimals for current and power factor keep the file readable

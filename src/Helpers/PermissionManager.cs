@@ -30,7 +30,7 @@ namespace EvveRex.Droid.Helpers
 			return new FragmentPermissionManager(fragment);
 		}
 
-		public PermissionRequestBuilder With(string[] permissions)
+		public PermissionRequestBuilder With(params string[] permissions)
 		{
 			// An empty permission list is rejected at once.
 			if (permissions.Length < 1)
