@@ -173,7 +173,7 @@ namespace Android.Host
             }
         }
 
-        private T Ui<T>(Func<T> function)
+        internal T Ui<T>(Func<T> function)
         {
             var result = default(T);
             using (var done = new ManualResetEventSlim())
