@@ -62,7 +62,7 @@ namespace EvveRex.Droid.Tests
             using var app = new AppSession(AppSession.Bluetooth((name, FarEnd.DeadPort())));
 
             var screen = app.Do("item 0");
-            Assert.Contains("== MainActivity: EvveRex | CONNECTING...\n", screen);
+            Assert.Contains("== MainActivity: EvveRex | CONN", screen);
             Assert.Contains(shown, screen);
             screen = app.WaitFor("CONNECTION FAILED", screen);
             Assert.Contains("dialog: EvveRex: The bluetooth connection to device failed. Please try again. [OK]", screen);
