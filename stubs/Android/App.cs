@@ -65,7 +65,6 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        FirstUser = 1,
         Ok = -1
     }
 
@@ -256,14 +255,11 @@ namespace Android.Content.PM
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
         Portrait = 1
     }
 
     public enum LaunchMode
     {
-        Multiple = 0,
-        SingleTop = 1,
         SingleTask = 2
     }
 
@@ -275,10 +271,7 @@ namespace Android.Content.PM
 
     public class PackageManager : Java.Lang.Object
     {
-        public PackageInfo GetPackageInfo(string packageName, int flags) =>
-            packageName == Device.Current.Manifest.PackageName
-                ? new PackageInfo { VersionName = Device.Current.Manifest.VersionName }
-                : throw new Java.Lang.Throwable("NameNotFoundException: " + packageName);
+        public PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo { VersionName = Device.Current.Manifest.VersionName };
     }
 
     public class PackageInfo : Java.Lang.Object
@@ -330,7 +323,6 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        M = 23,
         P = 28
     }
 

@@ -38,6 +38,7 @@ namespace Android.Host
         private readonly List<string> _progress = new List<string>();
         private readonly List<string> _toasts = new List<string>();
         private readonly List<string> _intents = new List<string>();
+        // A toast stays on one screen: those shown last time leave at the next.
         private int _toastsShown;
         private Widget.PopupMenu _popup;
         private (string Text, Action Action)? _snackbar;
@@ -327,8 +328,6 @@ namespace Android.Host
 
         private string Command(string[] words)
         {
-            _toasts.RemoveRange(0, _toastsShown);
-            _toastsShown = 0;
             var argument = words.Length == 2 ? words[1] : null;
             switch (words.Length > 0 ? words[0] : string.Empty)
             {
@@ -340,8 +339,8 @@ namespace Android.Host
                     var list = Top.Window.Content.Find(v => v is RecyclerView) as RecyclerView;
                     if (list == null || position < 0 || position >= list.ChildCount)
                         return "no list row " + argument;
-                    list.GetChildAt(position).OnTouchEvent(new MotionEvent(MotionEventActions.Down));
-                    list.GetChildAt(position).OnTouchEvent(new MotionEvent(MotionEventActions.Up));
+                    foreach (var action in new[] { MotionEventActions.Down, MotionEventActions.Up })
+                        list.GetChildAt(position).OnTouchEvent(new MotionEvent(action));
                     return null;
                 case "menu" when argument != null:
                     var item = Resources.TryIdOf("id", argument, out var itemId) ? Top.OptionsMenu.FindItem(itemId) : null;
@@ -414,6 +413,8 @@ namespace Android.Host
         private string Screen()
         {
             var screen = new StringBuilder();
+            _toasts.RemoveRange(0, _toastsShown);
+            _toastsShown = 0;
             if (!Ended && _stack.Count == 0)
                 Ended = true;
             if (Ended)

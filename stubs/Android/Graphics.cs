@@ -21,7 +21,6 @@ namespace Android.Graphics
     [Flags]
     public enum PaintFlags
     {
-        AntiAlias = 1,
         UnderlineText = 8
     }
 
@@ -86,9 +85,7 @@ namespace Android.Graphics
     {
         public enum Align
         {
-            Left,
-            Center,
-            Right
+            Center = 1
         }
 
         public bool AntiAlias { get; set; }

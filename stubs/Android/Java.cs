@@ -116,8 +116,7 @@ namespace Java.Lang.Reflect
 
         public bool Accessible { get; set; }
 
-        public Object Get(Object obj) =>
-            Accessible || _field.IsPublic ? (Object)_field.GetValue(obj) : throw new Throwable("IllegalAccessException: " + _field.Name);
+        public Object Get(Object obj) => (Object)_field.GetValue(obj);
     }
 
     public sealed class Method : Object

@@ -23,9 +23,7 @@ namespace Android.Runtime
 
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2
+        DoNotTransfer = 0
     }
 
     /// <summary>A .NET stream over a Java InputStream; reads return 0 at its end.</summary>

@@ -111,8 +111,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int FillParent = -1;
-            public const int MatchParent = -1;
-            public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)
             {
@@ -135,7 +133,6 @@ namespace Android.Views
     {
         Down = 0,
         Up = 1,
-        Move = 2,
         Cancel = 3
     }
 
@@ -193,8 +190,6 @@ namespace Android.Views
     public interface IMenu
     {
         IMenuItem FindItem(int id);
-        int Size();
-        IMenuItem GetItem(int index);
     }
 
     internal sealed class MenuItem : Java.Lang.Object, IMenuItem
@@ -209,8 +204,6 @@ namespace Android.Views
         internal readonly List<MenuItem> Items = new List<MenuItem>();
 
         public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => i.ItemId == id);
-        public int Size() => Items.Count;
-        public IMenuItem GetItem(int index) => Items[index];
     }
 
     public class MenuInflater : Java.Lang.Object
@@ -321,7 +314,6 @@ namespace Android.Widget
 
     public enum ToastLength
     {
-        Short = 0,
         Long = 1
     }
 
