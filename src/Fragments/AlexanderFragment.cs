@@ -27,9 +27,13 @@ namespace EvveRex.Droid.Fragments
         private AppCompatButton _buttonMute;
 
         /// <summary>
-        /// The address is kept only in a field, so if the system recreates this fragment it will
-        /// not get it back.
+        /// The address is kept only in a field. The system recreates this fragment through the
+        /// parameterless constructor, so it comes back with no address and opens no link.
         /// </summary>
+        public AlexanderFragment() : this(null)
+        {
+        }
+
         public AlexanderFragment(string bluetoothAddress)
         {
             HasOptionsMenu = true;

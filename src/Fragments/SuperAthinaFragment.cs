@@ -33,8 +33,14 @@ namespace EvveRex.Droid.Fragments
     {
         /// <summary>
         /// The address and the super flag are held in fields, not arguments, so they only survive
-        /// recreation because the base class retains the instance.
+        /// recreation because the base class retains the instance. When the system recreates the
+        /// fragment through the parameterless constructor, it comes back with no address and opens
+        /// no link.
         /// </summary>
+        public SuperAthinaFragment() : this(null, false)
+        {
+        }
+
         public SuperAthinaFragment(string bluetoothAddress, bool super)
         {
             HasOptionsMenu = true;
@@ -196,15 +202,16 @@ namespace EvveRex.Droid.Fragments
                     ClearCurrentMeasurements();
                 });
             };
-            // Min/max is updated on the service thread before posting, so the UI callback reads
-            // values that already include this measurement.
+            // Min/max is updated on the UI thread, the only one that reads it, just before the
+            // values are shown, so they already include this measurement.
             _service.OnServiceTimeDomainMeasurementsChanged += (s, e) => 
             {
                 var measurement = e.Measurement;
-                _minMax.CalculateMinMax(measurement);
 
                 Activity.RunOnUiThread(() =>
                 {
+                    _minMax.CalculateMinMax(measurement);
+
                     // Each measurement also reports Connected, which restores the status after a
                     // lost connection; DeviceConnection only raises an event when the status
                     // actually changes.
