@@ -164,7 +164,7 @@ namespace EvveRex.Droid.Devices.Alexander
                     Log.Error(TAG, "create() failed", e);
                 }
 
-                // If creation failed the socket stays null and Run returns at once.
+                // If creation failed the socket stays null and Run fails the attempt at once.
                 _socket = tmp;
             }
 
@@ -175,7 +175,10 @@ namespace EvveRex.Droid.Devices.Alexander
             public override void Run()
             {
                 if (_socket == null)
+                {
+                    _service.ConnectionFailed();
                     return;
+                }
 
                 // Always cancel discovery because it will slow down a connection
                 _service._bluetoothAdapter.CancelDiscovery();
@@ -204,20 +207,23 @@ namespace EvveRex.Droid.Devices.Alexander
 
                 // This must be cleared before Connected runs. Connected cancels any
                 // _connectThread, and cancelling this one would close the socket being handed
-                // over.
-                lock (this)
+                // over. Both run under the service's lock, so an attempt that a Connect or Stop
+                // has cancelled meanwhile hands nothing over.
+                lock (_service)
                 {
+                    if (_service._connectThread != this)
+                        return;
                     _service._connectThread = null;
-                }
 
-                _service.Connected(_socket, _device);
+                    _service.Connected(_socket, _device);
+                }
             }
 
             public void Cancel()
             {
                 try
                 {
-                    _socket.Close();
+                    _socket?.Close();
                 }
                 catch (IOException e)
                 {
@@ -357,7 +363,8 @@ namespace EvveRex.Droid.Devices.Alexander
                         }
                     }
                 }
-                catch (IOException e)
+                // The .NET stream wrapper may throw the .NET IOException in place of Java's.
+                catch (System.Exception e) when (e is IOException || e is System.IO.IOException)
                 {
                     Log.Error(TAG, "disconnected -- write", e);
                     _service.ConnectionLost();
@@ -366,6 +373,8 @@ namespace EvveRex.Droid.Devices.Alexander
 
             public void Cancel()
             {
+                // The heartbeat ends with this link, so a later link's own timer is the only one.
+                _heartbeatTimer.Stop();
                 try
                 {
                     _socket.Close();

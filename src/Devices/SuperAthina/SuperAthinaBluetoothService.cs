@@ -154,8 +154,12 @@ namespace EvveRex.Droid.Devices.SuperAthina
 
             public override void Run()
             {
+                // A socket that could not be created fails the attempt, as a refused connect does.
                 if (_socket == null)
+                {
+                    _service.ConnectionFailed();
                     return;
+                }
 
                 // Always cancel discovery because it will slow down a connection
                 _service._bluetoothAdapter.CancelDiscovery();
@@ -184,21 +188,24 @@ namespace EvveRex.Droid.Devices.SuperAthina
                 }
 
                 // Cleared before Connected so that Connected's cancel of _connectThread cannot
-                // close the socket just handed over.
-                lock (this)
+                // close the socket just handed over. Both run under the service's lock, so an
+                // attempt that a Connect or Stop has cancelled meanwhile hands nothing over.
+                lock (_service)
                 {
+                    if (_service._connectThread != this)
+                        return;
                     _service._connectThread = null;
-                }
 
-                // Start the connected thread to manage data transmissions
-                _service.Connected(_socket, _device);
+                    // Start the connected thread to manage data transmissions
+                    _service.Connected(_socket, _device);
+                }
             }
 
             public void Cancel()
             {
                 try
                 {
-                    _socket.Close();
+                    _socket?.Close();
                 }
                 catch (IOException e)
                 {
@@ -341,7 +348,8 @@ namespace EvveRex.Droid.Devices.SuperAthina
                         // together on the next pass, possibly several frames at once.
                         Sleep(milliSecondsWait);
                     }
-                    catch (IOException e)
+                    // The .NET stream wrapper may throw the .NET IOException in place of Java's.
+                    catch (System.Exception e) when (e is IOException || e is System.IO.IOException)
                     {
                         Log.Error(TAG, "disconnected", e);
                         _service.ConnectionLost();
