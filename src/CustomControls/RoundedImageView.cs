@@ -122,6 +122,12 @@ namespace EvveRex.Droid.CustomControls
             paint.SetXfermode(new PorterDuffXfermode(PorterDuff.Mode.SrcIn));
 
             canvas.DrawBitmap(sbmp, rect, rect, paint);
+            // A scaled copy made here is disposed like the other per-draw bitmaps; the caller's
+            // bitmap is left to the caller.
+            if (sbmp != bmp)
+            {
+                sbmp.Dispose();
+            }
             return output;
         }
     }
