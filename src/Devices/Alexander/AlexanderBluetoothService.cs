@@ -191,7 +191,13 @@ namespace EvveRex.Droid.Devices.Alexander
                 }
                 catch (IOException e)
                 {
-                    _service.ConnectionFailed();
+                    // An attempt that a Connect or Stop has cancelled, closing its socket, is no
+                    // failure.
+                    lock (_service)
+                    {
+                        if (_service._connectThread == this)
+                            _service.ConnectionFailed();
+                    }
                     Log.Error(TAG, "unable to connect() socket", e);
                     try
                     {
