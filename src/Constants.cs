@@ -15,7 +15,7 @@ namespace EvveRex.Droid
         public static readonly String BluetoothDeviceAddressNameExtra = "com.evverex.droid.BluetoothDeviceAddressNameExtra";
 
         /// <summary>
-        /// Fixed coordinates; nothing in the shown code reads them.
+        /// The maker's location, for the About screen's map link.
         /// </summary>
         public static readonly double HqLat = 37.9937241;
         public static readonly double HqLon = 23.7236734;
