@@ -297,7 +297,7 @@ namespace EvveRex.Droid.Fragments
         {
             // Runtime permissions exist from API 23; older versions grant storage permission at
             // install time.
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 _permissionManager
                     .With(Android.Manifest.Permission.ReadExternalStorage, Android.Manifest.Permission.WriteExternalStorage)

@@ -323,6 +323,8 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Honeycomb = 11,
+        M = 23,
         P = 28
     }
 

@@ -155,7 +155,7 @@ namespace EvveRex.Droid.Devices.Alexander
                 {
                     // Above API 11 an insecure RFCOMM socket is used, which does not need an
                     // authenticated link. Older levels use the secure call.
-                    tmp = (int) Build.VERSION.SdkInt > 11
+                    tmp = Build.VERSION.SdkInt > BuildVersionCodes.Honeycomb
                         ? device.CreateInsecureRfcommSocketToServiceRecord(_UUID)
                         : device.CreateRfcommSocketToServiceRecord(_UUID);
                 }

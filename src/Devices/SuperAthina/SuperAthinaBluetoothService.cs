@@ -136,7 +136,7 @@ namespace EvveRex.Droid.Devices.SuperAthina
                 {
                     // Above API 11 the insecure RFCOMM socket is used. Older levels use the secure
                     // one.
-                    tmp = (int) Build.VERSION.SdkInt > 11
+                    tmp = Build.VERSION.SdkInt > BuildVersionCodes.Honeycomb
                         ? device.CreateInsecureRfcommSocketToServiceRecord(_UUID)
                         : device.CreateRfcommSocketToServiceRecord(_UUID);
                 }
