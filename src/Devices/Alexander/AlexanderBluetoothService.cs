@@ -149,13 +149,12 @@ namespace EvveRex.Droid.Devices.Alexander
             {
                 _device = device;
                 _service = service;
-                BluetoothSocket tmp = null;
 
                 try
                 {
                     // Above API 11 an insecure RFCOMM socket is used, which does not need an
                     // authenticated link. Older levels use the secure call.
-                    tmp = Build.VERSION.SdkInt > BuildVersionCodes.Honeycomb
+                    _socket = Build.VERSION.SdkInt > BuildVersionCodes.Honeycomb
                         ? device.CreateInsecureRfcommSocketToServiceRecord(_UUID)
                         : device.CreateRfcommSocketToServiceRecord(_UUID);
                 }
@@ -165,7 +164,6 @@ namespace EvveRex.Droid.Devices.Alexander
                 }
 
                 // If creation failed the socket stays null and Run fails the attempt at once.
-                _socket = tmp;
             }
 
             #endregion
@@ -262,7 +260,6 @@ namespace EvveRex.Droid.Devices.Alexander
             {
                 _socket = socket;
                 _service = service;
-                System.IO.Stream tempOut = null;
 
                 _heartbeatTimer = new System.Timers.Timer {Interval = HeartBeatTimeInterval};
                 _heartbeatTimer.Elapsed += HeartbeatTimerOnElapsed;
@@ -271,14 +268,12 @@ namespace EvveRex.Droid.Devices.Alexander
 
                 try
                 {
-                    tempOut = socket.OutputStream;
+                    _outStream = socket.OutputStream;
                 }
                 catch (IOException e)
                 {
                     Log.Error(TAG, "temp sockets not created", e);
                 }
-
-                _outStream = tempOut;
             }
 
             #endregion

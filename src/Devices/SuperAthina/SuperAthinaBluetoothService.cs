@@ -130,13 +130,12 @@ namespace EvveRex.Droid.Devices.SuperAthina
             {
                 _device = device;
                 _service = service;
-                BluetoothSocket tmp = null;
 
                 try
                 {
                     // Above API 11 the insecure RFCOMM socket is used. Older levels use the secure
                     // one.
-                    tmp = Build.VERSION.SdkInt > BuildVersionCodes.Honeycomb
+                    _socket = Build.VERSION.SdkInt > BuildVersionCodes.Honeycomb
                         ? device.CreateInsecureRfcommSocketToServiceRecord(_UUID)
                         : device.CreateRfcommSocketToServiceRecord(_UUID);
                 }
@@ -144,8 +143,6 @@ namespace EvveRex.Droid.Devices.SuperAthina
                 {
                     Log.Error(TAG, "create() failed", e);
                 }
-
-                _socket = tmp;
             }
 
             #endregion
@@ -243,7 +240,6 @@ namespace EvveRex.Droid.Devices.SuperAthina
             {
                 _socket = socket;
                 _service = service;
-                System.IO.Stream tempIn = null;
                 _hasTimedOut = false;
                 _timeSinceLastEvent = System.DateTime.Now.Ticks;
                 _measurementsBufferSize = 0;
@@ -252,14 +248,12 @@ namespace EvveRex.Droid.Devices.SuperAthina
 
                 try
                 {
-                    tempIn = socket.InputStream;
+                    _inStream = socket.InputStream;
                 }
                 catch (IOException e)
                 {
                     Log.Error(TAG, "temp sockets not created", e);
                 }
-
-                _inStream = tempIn;
             }
 
             #endregion
