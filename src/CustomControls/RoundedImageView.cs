@@ -115,7 +115,7 @@ namespace EvveRex.Droid.CustomControls
             canvas.DrawARGB(0, 0, 0, 0);
 
             paint.Color = Android.Graphics.Color.Black;
-            canvas.DrawCircle((float)(radius / 2), (float)(radius / 2), (float)(radius / 2), paint);
+            canvas.DrawCircle(radius / 2, radius / 2, radius / 2, paint);
 
             // SrcIn keeps bitmap pixels only where the black circle was drawn, giving the round
             // mask.

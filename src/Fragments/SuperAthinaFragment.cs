@@ -219,7 +219,7 @@ namespace EvveRex.Droid.Fragments
 
                     OnNewTimeMeasurements(measurement);
                 });
-            }; ;
+            };
             // This handler sets the action bar subtitle directly, so it relies on
             // UpdateConnectionStatus only being called from the UI thread.
             _connection.OnConnectionStatusChanged += (s, e) => 

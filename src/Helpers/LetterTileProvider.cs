@@ -37,9 +37,8 @@ namespace EvveRex.Droid.Helpers
             if (displayName.Length > 0)
                 firstChar = displayName[0];
 
-            var c = _canvas;
-            c.SetBitmap(bitmap);
-            c.DrawColor(fill);
+            _canvas.SetBitmap(bitmap);
+            _canvas.DrawColor(fill);
 
             // Only ASCII letters and digits are drawn; any other first character leaves the tile
             // blank.
@@ -50,7 +49,7 @@ namespace EvveRex.Droid.Helpers
                 _paint.GetTextBounds(_firstChar, 0, 1, _bounds);
                 // Text is centred horizontally by the paint's alignment; the baseline is shifted
                 // down by half the glyph height so the glyph sits vertically centred.
-                c.DrawText(_firstChar, 0, 1, width / 2, (height / 2) + (_bounds.Bottom - _bounds.Top) / 2, _paint);
+                _canvas.DrawText(_firstChar, 0, 1, width / 2, (height / 2) + (_bounds.Bottom - _bounds.Top) / 2, _paint);
             }
 
             return bitmap;
