@@ -142,12 +142,12 @@ namespace EvveRex.Droid.Activities
 
                 foreach (var device in pairedDevices)
                 {
-                    var tsDevice = new WeldavioBluetoothDevice(device);
+                    var weldavioDevice = new WeldavioBluetoothDevice(device);
                     // Only devices recognised as the maker's are listed; others from the bonded
                     // set are left out.
-                    if (tsDevice.IsWeldavioDevice)
+                    if (weldavioDevice.IsWeldavioDevice)
                     {
-                        _pairedEvveRex.Add(new WeldavioBluetoothDevice(device));
+                        _pairedEvveRex.Add(weldavioDevice);
                     }
                 }
 
