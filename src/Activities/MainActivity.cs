@@ -152,8 +152,8 @@ namespace EvveRex.Droid.Activities
 
             var popupObj = mPopup.Get(popup);
 
-            var popupObjClass = popupObj.Class.GetDeclaredMethod("setForceShowIcon", Java.Lang.Boolean.Type);
-            popupObjClass.Invoke(popupObj, true);
+            var setForceShowIcon = popupObj.Class.GetDeclaredMethod("setForceShowIcon", Java.Lang.Boolean.Type);
+            setForceShowIcon.Invoke(popupObj, true);
 
             popup.Inflate(Resource.Menu.more_popup);
             popup.MenuItemClick += (sender, e) =>

@@ -43,8 +43,8 @@ namespace EvveRex.Droid.Helpers
 
 		public bool HandlePermissionResult(int requestCode, Android.Content.PM.Permission[] grantResults)
 		{
-			var permission = Array.ConvertAll(grantResults, value => (int)value);
-			return HandlePermissionResult(requestCode, permission);
+			var grantResultValues = Array.ConvertAll(grantResults, value => (int)value);
+			return HandlePermissionResult(requestCode, grantResultValues);
 		}
 
 		public bool HandlePermissionResult(int requestCode, int[] grantResults)

@@ -6,7 +6,7 @@ using Android.Support.V4.Content;
 
 namespace EvveRex.Droid.Helpers
 {
-    using Activity = Activity;
+    using Activity = Android.App.Activity;
     using Fragment = Android.Support.V4.App.Fragment;
 
     public abstract class PermissionsUtilities

@@ -28,7 +28,7 @@ namespace EvveRex.Droid.Devices.SuperAthina
 
         #endregion
 
-        #region Propeties
+        #region Properties
 
         /// <summary>
         /// Assigned by SQLite on insert.
