@@ -26,8 +26,8 @@ namespace EvveRex.Droid.Database
         {
             // UserProfile is the app's home folder ($HOME), as Personal is under Xamarin.Android;
             // .NET on Linux gives Personal as ~/Documents, or nothing when that folder is missing.
-            var documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-            var path = System.IO.Path.Combine(documentsPath, FileName); // home folder
+            var homePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            var path = System.IO.Path.Combine(homePath, FileName); // home folder
 
             // The second argument asks SQLite-net to store DateTime values as ticks instead of
             // text.

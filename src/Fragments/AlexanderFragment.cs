@@ -43,12 +43,12 @@ namespace EvveRex.Droid.Fragments
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var fragment = inflater.Inflate(Resource.Layout.AlexanderPage, container, false);
-            SetUpControls(fragment);
+            var view = inflater.Inflate(Resource.Layout.AlexanderPage, container, false);
+            SetUpControls(view);
             // Controls stay disabled until the connection first reports Connected.
             EnableControls(false);
             SetUpBluetooth();
-            return fragment;
+            return view;
         }
 
         public override void OnDestroyView()
