@@ -24,14 +24,13 @@ namespace EvveRex.Droid.Devices
         private static readonly string AthinaDescription = "Athina - Line Conditioner";
 
         /// <summary>
-        /// Keys must match the device Bluetooth names exactly, including case; they repeat the name
-        /// constants above, so both must change together.
+        /// Keys must match the device Bluetooth names exactly, including case.
         /// </summary>
         private static readonly Dictionary<string, EvveRexEnum> BluetoothDeviceDictionary = new Dictionary<string, EvveRexEnum>
         {
-            { "EvveRex Alexander", EvveRexEnum.Alexander },
-            { "EvveRex SAthina", EvveRexEnum.SuperAthina },
-            { "EvveRex Athina", EvveRexEnum.Athina },
+            { AlexanderBluetoothName, EvveRexEnum.Alexander },
+            { SuperAthinaBluetoothName, EvveRexEnum.SuperAthina },
+            { AthinaBluetoothName, EvveRexEnum.Athina },
         };
 
         private static readonly Dictionary<EvveRexEnum, string> DeviceDescriptionDictionary = new Dictionary<EvveRexEnum, string>
